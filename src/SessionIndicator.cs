@@ -205,6 +205,7 @@ namespace SessionIndicator
         private readonly double[] _curSessionLow = new double[4];
         private readonly double[] _curSessionHigh = new double[4];
         private readonly bool[] _wasInSession = new bool[4];
+        private readonly DateTime[] _sessionDate = new DateTime[4];
         private readonly int[] _sessionStartIndex = [-1, -1, -1, -1];
 
         private static readonly Color[] _defaultColors =
@@ -238,6 +239,31 @@ namespace SessionIndicator
             {
                 var inSession = _sessionEnabled[i] && IsInSession(timeInt, _sessionStart[i], _sessionEnd[i]);
                 var wasIn = _wasInSession[i];
+                // The Eastern date the session opened on: in a session that wraps midnight, the bars
+                // after midnight belong to the day before.
+                var sessionDate = _sessionStart[i] > _sessionEnd[i] && timeInt < _sessionStart[i] ? time.Date.AddDays(-1) : time.Date;
+                // A session ends at the bar before one outside it, or before one of a later day's
+                // session when no bar outside it lies between them.
+                var ended = wasIn && (!inSession || sessionDate != _sessionDate[i]);
+
+                // Fires only on the first bar after a session ends. That bar is left out of the
+                // backfill, which covers startIdx through index - 1. A session still open on the
+                // last bar is never backfilled and keeps its running values.
+                if (ended && _sessionStartIndex[i] >= 0)
+                {
+                    // Session just ended — backfill all bars with final bounds
+                    var startIdx = _sessionStartIndex[i];
+                    var fLow = _curSessionLow[i];
+                    var fHigh = _curSessionHigh[i];
+                    for (var j = startIdx; j <= index - 1; j++)
+                    {
+                        _sessionLows[i][j] = fLow;
+                        _sessionHighs[i][j] = fHigh;
+                    }
+                    // Resetting to -1 makes sure the same finished session is never backfilled
+                    // twice.
+                    _sessionStartIndex[i] = -1;
+                }
 
                 if (inSession)
                 {
@@ -245,7 +271,7 @@ namespace SessionIndicator
 
                     // Bounds restart only when a session begins, so each day's session starts
                     // fresh from that bar's low and high.
-                    if (!wasIn)
+                    if (!wasIn || ended)
                     {
                         // Session just started — reset tracked bounds
                         _sessionStartIndex[i] = index;
@@ -264,26 +290,6 @@ namespace SessionIndicator
                 }
                 else
                 {
-                    // Fires only on the first bar after a session. The bar that ends it gets NaN
-                    // below and is left out of the backfill, which covers startIdx through index -
-                    // 1. A session still open on the last bar is never backfilled and keeps its
-                    // running values.
-                    if (wasIn && _sessionStartIndex[i] >= 0)
-                    {
-                        // Session just ended — backfill all bars with final bounds
-                        var startIdx = _sessionStartIndex[i];
-                        var fLow = _curSessionLow[i];
-                        var fHigh = _curSessionHigh[i];
-                        for (var j = startIdx; j <= index - 1; j++)
-                        {
-                            _sessionLows[i][j] = fLow;
-                            _sessionHighs[i][j] = fHigh;
-                        }
-                        // Resetting to -1 makes sure the same finished session is never backfilled
-                        // twice.
-                        _sessionStartIndex[i] = -1;
-                    }
-
                     // Break lines outside session
                     _sessionLows[i][index] = double.NaN;
                     _sessionHighs[i][index] = double.NaN;
@@ -292,6 +298,7 @@ namespace SessionIndicator
                 // Must run after the checks above, because they compare this bar with the previous
                 // bar's state.
                 _wasInSession[i] = inSession;
+                _sessionDate[i] = sessionDate;
             }
 
             // With no active session the bar keeps its existing background.

@@ -36,6 +36,12 @@ namespace SessionIndicator.Tests
             ended.Run(_evening);
             Assert.Equal([double.NaN, 6, 6, 6, double.NaN], Values(ended.Session1Low, 5));
             Assert.Equal([double.NaN, 14, 14, 14, double.NaN], Values(ended.Session1High, 5));
+
+            // Regular hours only: session 3's second day follows the first with no bar outside it.
+            var regularHours = new SessionIndicator();
+            regularHours.Run([At("2024-07-01T14:00", 10, 5), At("2024-07-01T19:00", 12, 4), At("2024-07-02T14:00", 20, 15), At("2024-07-02T19:00", 18, 16)]);
+            Assert.Equal([4, 4, 15, 15], Values(regularHours.Session3Low, 4));
+            Assert.Equal([12, 12, 20, 20], Values(regularHours.Session3High, 4));
         }
 
         [Fact]
@@ -76,12 +82,12 @@ namespace SessionIndicator.Tests
             [
                 At("2024-01-15T23:00"), // 18:00 in winter: before session 1
                 At("2024-07-01T23:00"), // 19:00 in summer: session 1 starts
-                At("2024-07-02T03:00"), // 23:00
+                At("2024-07-02T03:00", 2, 0.5), // 23:00
                 At("2024-07-02T05:00"), // 01:00, past midnight
                 At("2024-07-02T06:00"), // 02:00: session 1 has ended
                 At("2024-07-02T14:00"), // 10:00: session 4 runs from 1000 to 1000, so never
             ]);
-            Assert.Equal([double.NaN, 1, 1, 1, double.NaN, double.NaN], Values(indicator.Session1Low, 6));
+            Assert.Equal([double.NaN, 0.5, 0.5, 0.5, double.NaN, double.NaN], Values(indicator.Session1Low, 6));
             Assert.Equal(double.NaN, indicator.Session4Low[5]);
         }
     }
