@@ -12,7 +12,7 @@ namespace SessionIndicator
         public SessionIndicator()
         {
             Name = "Session Colors";
-            IsOverlay = true;            
+            IsOverlay = true;
         }
 
         // Session time settings
@@ -211,9 +211,9 @@ namespace SessionIndicator
         private static readonly Color[] _defaultColors =
         [
             Color.Yellow,
-                Color.TealGreen,
-                Color.Red,
-                Color.Purple
+            Color.TealGreen,
+            Color.Red,
+            Color.Purple
         ];
         private static readonly TimeZoneInfo _estZone = TimeZoneInfo.FindSystemTimeZoneById("Eastern Standard Time");
 
