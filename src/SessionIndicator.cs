@@ -247,18 +247,15 @@ namespace SessionIndicator
                 var ended = wasIn && (!inSession || sessionDate != _sessionDate[i]);
 
                 // Fires only on the first bar after a session ends. That bar is left out of the
-                // backfill, which covers startIdx through index - 1. A session still open on the
-                // last bar is never backfilled and keeps its running values.
+                // backfill, which covers the session's start index through index - 1. A session
+                // still open on the last bar is never backfilled and keeps its running values.
                 if (ended && _sessionStartIndex[i] >= 0)
                 {
                     // Session just ended — backfill all bars with final bounds
-                    var startIdx = _sessionStartIndex[i];
-                    var fLow = _curSessionLow[i];
-                    var fHigh = _curSessionHigh[i];
-                    for (var j = startIdx; j <= index - 1; j++)
+                    for (var j = _sessionStartIndex[i]; j <= index - 1; j++)
                     {
-                        _sessionLows[i][j] = fLow;
-                        _sessionHighs[i][j] = fHigh;
+                        _sessionLows[i][j] = _curSessionLow[i];
+                        _sessionHighs[i][j] = _curSessionHigh[i];
                     }
                     // Resetting to -1 makes sure the same finished session is never backfilled
                     // twice.
